@@ -70,7 +70,8 @@ public class ProgramTests
     public void WindowsThatMustNotBeTouchedAreLeftAlone()
     {
         // A copy of a harmless program, running under the name of the dock's own process.
-        var nw = Path.Combine(Directory.CreateTempSubdirectory().FullName, "nw");
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var nw = Path.Combine(folder, "nw");
         File.Copy("/bin/sleep", nw);
         using var dockProcess = Process.Start(nw, "60");
         try
@@ -81,7 +82,7 @@ public class ProgramTests
                 "window 3 1 1 0x00200000 0 100 100 1800 900\n" +  // style bit 0x00200000
                 "window 4 1 1 0 0 100 1200 1800 2000\n" +         // on the second monitor
                 "window 5 1 1 0 0 100 100 1800 149\n" +           // under 50 pixels high
-                $"window 6 {dockProcess.Id} 1 0 0 100 100 1800 900\n" +
+                $"window 6 {dockProcess.Id} 1 0 0 100 100 1800 900\n" + // the nw process's
                 "window 7 1 1 0 0 1480 100 1900 900\n" +          // would end 200 pixels wide
                 "window 8 1 1 0 0 100 100 1680 900\n";            // does not reach the dock
             Assert.Equal("SetWindowPos 1 100 100 1580 800\n", Run(desktop, "1680 240 right"));
@@ -89,7 +90,7 @@ public class ProgramTests
         finally
         {
             dockProcess.Kill();
-            File.Delete(nw);
+            Directory.Delete(folder, true);
         }
     }
 }

@@ -38,7 +38,7 @@ internal class Program
     /// SWP_NOZORDER | SWP_NOACTIVATE: resize and move without changing z-order or focus.
     /// </summary>
     const uint SWP_FLAGS = 0x0014;
-    static int dockX, dockW;
+    static int dockX, dockW, dockY = 100;
     static string dockSide;
     static RECT workRect;
     static nint dockMonitor = IntPtr.Zero;
@@ -47,9 +47,10 @@ internal class Program
 
     static void InitScreen()
     {
-        // The monitor is picked from a point at the dock's horizontal centre; flag 2 returns the
-        // nearest monitor when the point is off-screen.
-        var pt = new POINT { X = dockX + dockW / 2, Y = 100 };
+        // The monitor is picked from a point at the dock's centre (y = 100 where only its x is
+        // known, from the arguments or the defaults); flag 2 returns the nearest monitor when the
+        // point is off-screen.
+        var pt = new POINT { X = dockX + dockW / 2, Y = dockY };
         dockMonitor = MonitorFromPoint(pt, 2);
         var mi = new MONITORINFO { cbSize = Marshal.SizeOf<MONITORINFO>() };
         GetMonitorInfo(dockMonitor, ref mi);
@@ -99,6 +100,7 @@ internal class Program
             dockW = dockRect.R - dockRect.L;
             int dockH = dockRect.B - dockRect.T;
             var dp = new POINT { X = dockX + dockW / 2, Y = dockRect.T + dockH / 2 };
+            dockY = dp.Y;
             nint mon = MonitorFromPoint(dp, 2);
             var mi = new MONITORINFO { cbSize = Marshal.SizeOf<MONITORINFO>() };
             if (GetMonitorInfo(mon, ref mi))
@@ -147,8 +149,8 @@ internal class Program
 
                 // 排除停靠栏所在屏幕外的窗口
                 nint winMon = MonitorFromWindow(hwnd, 2);
-                // Windows are compared with the monitor InitScreen found from the dock's
-                // horizontal centre at Y = 100, so windows on other screens are never touched.
+                // Windows are compared with the monitor InitScreen found from the dock's centre,
+                // so windows on other screens are never touched.
                 if (winMon != dockMonitor) return true;
 
                 if (!GetWindowRect(hwnd, out var r)) return true;

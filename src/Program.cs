@@ -59,10 +59,9 @@ internal class Program
 
     static void Main(string[] args)
     {
-        bool createdNew;
         // Only the first instance creates the named mutex; any later copy exits at once, and the
         // mutex is held until Main returns.
-        using var mu = new Mutex(true, @"WindowMonitor_SingleInstance", out createdNew);
+        using var mu = new Mutex(true, @"WindowMonitor_SingleInstance", out bool createdNew);
         if (!createdNew) return;
 
         // 跳过顶部工具窗口所属进程

@@ -171,7 +171,7 @@ internal class Program
                     ShowWindow(hwnd, 9); // SW_RESTORE
                     // Wait briefly so the restore settles before the restored rectangle is read
                     // back.
-                    System.Threading.Thread.Sleep(80);
+                    Thread.Sleep(80);
                     GetWindowRect(hwnd, out r);
                 }
 
